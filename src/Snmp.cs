@@ -99,9 +99,9 @@ internal static class Snmp
                 if (g == 4) s = System.Text.Encoding.UTF8.GetString(b, i, lg).Trim('\0');
                 else if (g == 2 || g == 0x41 || g == 0x42 || g == 0x43)
                 {
-                    // Integer, Counter32, Gauge32 and TimeTicks are read as unsigned big-endian;
-                    // other types stay "".
-                    long n = 0; for (int k = 0; k < lg; k++) n = (n << 8) | b[i + k]; s = n.ToString();
+                    // Integer is signed two's complement, so a leading bit set starts from -1;
+                    // Counter32, Gauge32 and TimeTicks are unsigned big-endian; other types stay "".
+                    long n = g == 2 && lg > 0 && b[i] >= 0x80 ? -1 : 0; for (int k = 0; k < lg; k++) n = (n << 8) | b[i + k]; s = n.ToString();
                 }
                 // A repeated OID keeps the last value.
                 r[o] = s; i += lg;
