@@ -23,7 +23,7 @@ internal sealed class PrintStatusForm : Form
         address.Text = ip = s.Length > 0 ? s[0] : "";
         community.Text = comm = s.Length > 1 && s[1] != "" ? s[1] : "public";
         tray.DoubleClick += ShowSettings;
-        tray.ContextMenu = new ContextMenu(new[] { new MenuItem("설정", ShowSettings), new MenuItem("종료", delegate { tray.Visible = false; tray.Dispose(); Application.Exit(); }) });
+        tray.ContextMenu = new ContextMenu(new[] { new MenuItem("설정", ShowSettings), new MenuItem("종료", delegate { tray.Dispose(); Application.Exit(); }) });
         Timer timer = new Timer { Interval = 60000 };
         timer.Tick += delegate { Poll(); };
         timer.Start();
@@ -50,12 +50,14 @@ internal sealed class PrintStatusForm : Form
         tray.Text = tip.Length > 63 ? tip.Substring(0, 63) : tip;
     }
 
-    // --background keeps Application.Run's first show from showing the window; later shows pass.
-    protected override void SetVisibleCore(bool value) { if (value && background) { background = false; value = false; } base.SetVisibleCore(value); }
+    // --background keeps Application.Run's first show from showing the window, later shows pass; the
+    // handle is still made, as Mono's Application.Exit ends no run whose form has none.
+    protected override void SetVisibleCore(bool value) { if (value && background) { background = false; value = false; CreateHandle(); } base.SetVisibleCore(value); }
 
     protected override void OnFormClosing(FormClosingEventArgs e)
     {
-        // The close box only hides the window; the tray's "종료" ends the program.
+        // The close box only hides the window; the tray's "종료" ends the program. ShowInTaskbar goes
+        // first, as Mono shows a hidden window again when that setter remakes its handle.
         if (e.CloseReason == CloseReason.UserClosing) { e.Cancel = true; ShowInTaskbar = false; Hide(); }
         base.OnFormClosing(e);
     }
