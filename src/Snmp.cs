@@ -40,7 +40,7 @@ internal static class Snmp
         var vars = new System.Collections.Generic.List<byte>();
         foreach (var o in oids) vars.AddRange(S(O(o), new byte[] { 5, 0 }));
         // GetRequest with request id 1 and zero error fields; each varbind pairs an OID with NULL.
-        var pdu = T((byte)0xA0, J(T(2, new byte[] { 1 }), T(2, new byte[] { 0 }), T(2, new byte[] { 0 }), T(0x30, vars.ToArray())));
+        var pdu = T(0xA0, J(T(2, new byte[] { 1 }), T(2, new byte[] { 0 }), T(2, new byte[] { 0 }), T(0x30, vars.ToArray())));
         // A version field of 1 means SNMPv2c.
         var packet = S(T(2, new byte[] { 1 }), T(4, System.Text.Encoding.ASCII.GetBytes(c)), pdu);
         using (var u = new System.Net.Sockets.UdpClient())
