@@ -3,15 +3,15 @@ internal static class Snmp
     /// <summary>
     /// Short form below 128, else 0x82 and two big-endian bytes: 300 gives 82 01 2C.
     /// </summary>
-    static byte[] L(int n) { return n < 128 ? new[] { (byte)n } : new[] { (byte)0x82, (byte)(n >> 8), (byte)n }; }
-    static byte[] T(byte t, byte[] v)
+    static byte[] Length(int n) { return n < 128 ? new[] { (byte)n } : new[] { (byte)0x82, (byte)(n >> 8), (byte)n }; }
+    static byte[] Tlv(byte t, byte[] v)
     {
         var l = new System.Collections.Generic.List<byte> { t };
-        l.AddRange(L(v.Length));
+        l.AddRange(Length(v.Length));
         l.AddRange(v);
         return l.ToArray();
     }
-    static byte[] O(string s)
+    static byte[] Oid(string s)
     {
         var p = System.Array.ConvertAll(s.Split('.'), int.Parse);
         // The first two arcs share one byte as 40*a+b, so "1.3" gives 0x2B.
@@ -25,24 +25,24 @@ internal static class Snmp
             while ((x >>= 7) > 0) st.Push((byte)((x & 0x7F) | 0x80));
             b.AddRange(st);
         }
-        return T(6, b.ToArray());
+        return Tlv(6, b.ToArray());
     }
-    static byte[] J(params byte[][] a)
+    static byte[] Concat(params byte[][] a)
     {
         var l = new System.Collections.Generic.List<byte>();
         foreach (var x in a) l.AddRange(x);
         return l.ToArray();
     }
-    static byte[] S(params byte[][] a) { return T(0x30, J(a)); }
+    static byte[] Sequence(params byte[][] a) { return Tlv(0x30, Concat(a)); }
 
-    public static System.Collections.Generic.Dictionary<string, string> Get(string ip, string[] oids, string c, int timeout)
+    public static System.Collections.Generic.Dictionary<string, string> Get(string ip, string[] oids, string community, int timeout)
     {
         var vars = new System.Collections.Generic.List<byte>();
-        foreach (var o in oids) vars.AddRange(S(O(o), new byte[] { 5, 0 }));
+        foreach (var o in oids) vars.AddRange(Sequence(Oid(o), new byte[] { 5, 0 }));
         // GetRequest with request id 1 and zero error fields; each varbind pairs an OID with NULL.
-        var pdu = T(0xA0, J(T(2, new byte[] { 1 }), T(2, new byte[] { 0 }), T(2, new byte[] { 0 }), T(0x30, vars.ToArray())));
+        var pdu = Tlv(0xA0, Concat(Tlv(2, new byte[] { 1 }), Tlv(2, new byte[] { 0 }), Tlv(2, new byte[] { 0 }), Tlv(0x30, vars.ToArray())));
         // A version field of 1 means SNMPv2c.
-        var packet = S(T(2, new byte[] { 1 }), T(4, System.Text.Encoding.ASCII.GetBytes(c)), pdu);
+        var packet = Sequence(Tlv(2, new byte[] { 1 }), Tlv(4, System.Text.Encoding.ASCII.GetBytes(community)), pdu);
         using (var u = new System.Net.Sockets.UdpClient())
         {
             u.Client.ReceiveTimeout = timeout;
@@ -52,7 +52,7 @@ internal static class Snmp
             return Parse(u.Receive(ref e));
         }
     }
-    static int RL(byte[] b, ref int i)
+    static int ReadLength(byte[] b, ref int i)
     {
         if (i < 0 || i >= b.Length) return -1;
         int n = b[i++];
@@ -63,7 +63,7 @@ internal static class Snmp
         for (; k-- > 0; ) n = (n << 8) | b[i++];
         return n;
     }
-    static string RO(byte[] b, ref int i, int l)
+    static string ReadOid(byte[] b, ref int i, int l)
     {
         int e = i + l;
         if (l <= 0) return "";
@@ -87,13 +87,13 @@ internal static class Snmp
         {
             byte t = b[i++];
             int l;
-            try { l = RL(b, ref i); } catch { break; }
+            try { l = ReadLength(b, ref i); } catch { break; }
             if (l < 0 || l > b.Length - i) break;
             if (t == 6)
             {
-                string o = RO(b, ref i, l);
+                string o = ReadOid(b, ref i, l);
                 if (i >= b.Length) break;
-                byte g = b[i++]; int lg = RL(b, ref i);
+                byte g = b[i++]; int lg = ReadLength(b, ref i);
                 if (lg < 0 || lg > b.Length - i) break;
                 string s = "";
                 if (g == 4) s = System.Text.Encoding.UTF8.GetString(b, i, lg).Trim('\0');
